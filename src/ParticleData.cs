@@ -57,9 +57,8 @@ namespace View3DStructures {
         /// </summary>
         /// <param name="Filename">Output file</param>
         public void Save(string Filename) {
-            // OpenOrCreate does not truncate, so overwriting a longer file leaves its old tail
-            // bytes after the new data.
-            using (System.IO.BinaryWriter str = new System.IO.BinaryWriter(System.IO.File.Open(Filename, System.IO.FileMode.OpenOrCreate))) {
+            // Create truncates an existing file, so it holds exactly what is saved.
+            using (System.IO.BinaryWriter str = new System.IO.BinaryWriter(System.IO.File.Open(Filename, System.IO.FileMode.Create))) {
                 // header
                 // magic number
                 str.Write(io_magicNumber);
@@ -138,11 +137,16 @@ namespace View3DStructures {
                     BoundaryBox.SetMinMax(d, str.ReadDouble(), str.ReadDouble());
                 }
 
-                // CellID and ParticleCells are not rebuilt here, so cell lookups after Open still
-                // reflect data from before the load.
+                // CellID and ParticleCells are rebuilt, so every particle read is entered in its
+                // cell as AddParticle enters it.
                 Position = new List<double[]>();
                 Species = new List<byte[]>();
                 Description = new List<double[]>();
+                CellID = new List<int[]>();
+                ParticleCells = new Cell[ipow(cellsPerDimension, dim)];
+                for (int c = 0; c < ParticleCells.Length; c++)
+                    ParticleCells[c] = new Cell();
+                cellCursor = new int[dim];
 
                 // Always allocates one spare block; 65536 particles gives 2 blocks.
                 int nBlocks = numParticles / blockSize + 1;
@@ -154,14 +158,20 @@ namespace View3DStructures {
                     Position.Add(dataPosition);
                     Species.Add(dataSpecies);
                     Description.Add(dataDescription);
+                    CellID.Add(new int[blockSize]);
                 }
 
                 for (int p = 0; p < numParticles; p++) {
                     int q = p / blockSize;
                     int r = p % blockSize;
                     // read particle positions
-                    for (int d = 0; d < dim; d++)
+                    for (int d = 0; d < dim; d++) {
                         Position[q][dim * r + d] = str.ReadDouble();
+                        cellCursor[d] = (int)((Position[q][dim * r + d] - BoundaryBox.Min[d]) / BoundaryBox.CellSize[d]);
+                    }
+                    // enter the particle in its cell
+                    CellID[q][r] = cellAddr(cellCursor);
+                    ParticleCells[CellID[q][r]].Add(p);
                     // read particle species
                     Species[q][r] = str.ReadByte();
                     // read particle description
