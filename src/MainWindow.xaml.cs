@@ -391,7 +391,7 @@ namespace View3DStructures
                     processingIdentifyParticles();
                     break;
                 case 10:
-                    processingIdentifyParticles();
+                    processingIdentifyParticles(false);
                     break;
             }
         }
@@ -428,7 +428,7 @@ namespace View3DStructures
             for (int n = 0; n < pd.Count; n++)
             {
                 //continue with next paerticle if this one is to be ignored
-                if (pd.GetParticle(n).Description == double.NaN) continue;
+                if (double.IsNaN(pd.GetParticle(n).Description)) continue;
 
                 //get next neihbors list for current particle
                 int[] nlist = pd.GetNextNeighbors(n);
@@ -460,7 +460,7 @@ namespace View3DStructures
                 Particle3D p = pd.GetParticle(n);
 
                 //continue with next paerticle if this one is to be ignored
-                if (p.Description == double.NaN) continue;
+                if (double.IsNaN(p.Description)) continue;
 
                 //set desc to 0 / 1
                 pd.SetParticleDescription(n, p.Species);
@@ -476,7 +476,7 @@ namespace View3DStructures
                 Particle3D p = pd.GetParticle(n);
 
                 //continue with next paerticle if this one is to be ignored
-                if (p.Description == double.NaN) continue;
+                if (double.IsNaN(p.Description)) continue;
 
                 double val = 0;
                 switch (dir)
@@ -1320,7 +1320,7 @@ namespace View3DStructures
             AnalysisOptions.IsCenterParticles = false;
             AnalysisOptions.IsFiltering = false;
 
-            for (int n = 0; n < 2; n++)
+            for (int n = 0; n < 3; n++)
                 AnalysisOptions.IsCondition.SetValue(false, n);
 
             AnalysisOptions.Scaling = 1;
@@ -1729,7 +1729,7 @@ namespace View3DStructures
             for (int n = 0; n < pd.Count; n++)
             {
                 //continue with next paerticle if this one is to be ignored
-                if (pd.GetParticle(n).Description == double.NaN) continue;
+                if (double.IsNaN(pd.GetParticle(n).Description)) continue;
 
                 //get next neihbors list for current particle
                 int[] nlist = pd.GetNextNeighbors(n);
@@ -1775,7 +1775,7 @@ namespace View3DStructures
             {
                 Particle3D p = pd.GetParticle(n);
                 //continue with next paerticle if this one is to be ignored
-                if (p.Description == double.NaN) continue;
+                if (double.IsNaN(p.Description)) continue;
 
                 //get next neihbors list for current particle
                 int[] nlist = pd.GetNextNeighbors(n);

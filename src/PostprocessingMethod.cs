@@ -50,6 +50,14 @@ namespace View3DStructures
         }
 
         /// <summary>
+        /// WPF lists and combo boxes that show these objects directly display only the name.
+        /// </summary>
+        public override string ToString()
+        {
+            return Name;
+        }
+
+        /// <summary>
         /// Returns an array of methods.
         /// </summary>
         public static PostprocessingMethod[] GetAllMethods()
