@@ -245,7 +245,7 @@ namespace SlimDX
     /// <summary>
     /// Holds nothing: the stand-in device keeps no data.
     /// </summary>
-    public class DataStream : IDisposable
+    public class DataStream
     {
         public DataStream(long sizeInBytes, bool canRead, bool canWrite)
         {
@@ -258,10 +258,6 @@ namespace SlimDX
         }
 
         public void Close()
-        {
-        }
-
-        public void Dispose()
         {
         }
     }
@@ -330,7 +326,7 @@ namespace SlimDX.Direct3D11
 
     public enum FeatureLevel { Level_10_0 }
 
-    public enum BindFlags { None, VertexBuffer, IndexBuffer, DepthStencil }
+    public enum BindFlags { VertexBuffer, IndexBuffer, DepthStencil }
 
     public enum ResourceUsage { Default }
 
