@@ -1316,6 +1316,7 @@ namespace View3DStructures
             // The Tag is used as a direct index into GetAllMethods, so the ComboBox order must
             // match that array and the IDs in processingStage.
             AnalysisOptions.Method = pm[tag];
+            AnalysisOptions.ProcessingParameters = pm[tag].ParameterDefault;
             AnalysisOptions.IsCenteringBoundingBox = true;
             AnalysisOptions.IsCenterParticles = false;
             AnalysisOptions.IsFiltering = false;
