@@ -1216,9 +1216,9 @@ namespace View3DStructures
             {
                 SavePng(canvasCenter);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "Error saving graphics", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -1241,9 +1241,9 @@ namespace View3DStructures
                 Canvas.SetLeft(imgCenter, 0);
                 imgCenter.UpdateLayout();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "Error saving graphics", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -1309,8 +1309,8 @@ namespace View3DStructures
             // Tags are strings in XAML, so they are parsed back to int.
             int.TryParse((cbHighlight.SelectedItem as ComboBoxItem).Tag.ToString(), out tag);
 
-            //not available
-            if (tag < 0) return;
+            //not available, or no particle data yet
+            if (tag < 0 || pd == null || pd.Count == 0) return;
 
             ProcessingMethod[] pm = ProcessingMethod.GetAllMethods();
             // The Tag is used as a direct index into GetAllMethods, so the ComboBox order must
@@ -1355,7 +1355,14 @@ namespace View3DStructures
             }
             else
             {
-                pd.Save(currentFileName);
+                try
+                {
+                    pd.Save(currentFileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Error saving data", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
@@ -1383,11 +1390,12 @@ namespace View3DStructures
                 try
                 {
                     // This uses 3 dimensions and 8 cells per dimension. Open then fills it. pd is
-                    // replaced before Open, so a failed open leaves the new, partly filled object
-                    // in place.
-                    pd = new ParticleData(3, 8);
+                    // replaced only after Open succeeds, so a failed open keeps the previous data
+                    // with its file name.
+                    ParticleData opened = new ParticleData(3, 8);
                     
-                    pd.Open(o.FileName);
+                    opened.Open(o.FileName);
+                    pd = opened;
                     currentFileName = o.FileName;
                     updateScene();
                     showDataInfo("Success on " + currentFileName);
@@ -1471,7 +1479,14 @@ namespace View3DStructures
             {
                 // The name is stored before saving, so later Save commands write to this file.
                 currentFileName = o.FileName;
-                pd.Save(currentFileName);
+                try
+                {
+                    pd.Save(currentFileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Error saving data", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
@@ -1581,6 +1596,8 @@ namespace View3DStructures
                 numParticles / vol, vol, dimension, 12);
 
             pd = new ParticleData(dimension, optCellsPerDimension);
+            // The imported data belongs to no saved file, so Save asks for a name.
+            currentFileName = null;
 
             for (int n = 0; n < dimension; n++)
             {

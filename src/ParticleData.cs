@@ -261,7 +261,8 @@ namespace View3DStructures {
             // BoundaryBox
             for (int dimension = 0; dimension < dim; dimension++) {
                 // Truncation toward zero maps positions slightly below Min to cell 0 as well;
-                // positions at or above Max give index cellsPerDimension, outside the grid.
+                // positions at or above Max give index cellsPerDimension, which cellAddr takes to
+                // the last cell.
                 double cellIndex = (PPosition[dimension] - BoundaryBox.Min[dimension]) / BoundaryBox.CellSize[dimension];
                 cellCursor[dimension] = (int)cellIndex;
 
@@ -308,14 +309,15 @@ namespace View3DStructures {
 
         /// <summary>
         /// Row-major address with the first coordinate varying fastest; with 10 cells per axis,
-        /// (1,2,3) maps to 1+20+300=321.
+        /// (1,2,3) maps to 1+20+300=321. A coordinate outside the grid, from a particle on or
+        /// beyond the box's faces, is taken to the nearest border cell.
         /// </summary>
         internal int cellAddr(int[] ci) {
             int address = 0;
             int offset = 1;
             // SUM 
             for(int index=0;index<ci.Length;index++) {
-                address += ci[index] * offset;
+                address += Math.Min(Math.Max(ci[index], 0), cellsPerDimension - 1) * offset;
                 offset *= cellsPerDimension;
             }
             return address;
@@ -454,8 +456,9 @@ namespace View3DStructures {
             } while (mvt < ldim.Length);
 
             // not found in cube, expand search
-            // search in all cells
-            if(elemsMissing > 0) {
+            // search in all cells, also when the farthest neighbour found lies farther than one
+            // cell, as a nearer particle may then lie outside the cube
+            if(elemsMissing > 0 || neighborsDistance[neighborsDistance.Length - 1] > BoundaryBox.CellSize.Min()) {
                 // Fallback scans every cell more than one step away in Chebyshev distance, so
                 // cells already visited are not counted twice.
                 for (int ind = 0; ind < ParticleCells.Length; ind++) {
@@ -595,9 +598,7 @@ namespace View3DStructures {
         /// <param name="Pid">Particle number (0-based)</param>
         /// <param name="PDescription">New description value</param>
         public void SetParticleDescription(int Pid, double PDescription) {
-            // Pid equal to numParticles passes this check and writes to the unused slot after the
-            // last particle.
-            if (Pid > numParticles)
+            if (Pid >= numParticles)
                 throw new ArgumentOutOfRangeException("Pid");
 
             int pblock = Pid / blockSize;
@@ -612,7 +613,7 @@ namespace View3DStructures {
         /// <param name="Pid">Particle number (0-based)</param>
         /// <param name="PSpecies">New specie value</param>
         public void SetParticleSpecies(int Pid, byte PSpecies) {
-            if (Pid > numParticles)
+            if (Pid >= numParticles)
                 throw new ArgumentOutOfRangeException("Pid");
 
             int pblock = Pid / blockSize;
@@ -622,7 +623,7 @@ namespace View3DStructures {
         }
 
         public void SetParticle(int Pid, Particle3D Particle) {
-            if (Pid > numParticles)
+            if (Pid >= numParticles)
                 throw new ArgumentOutOfRangeException("Pid");
             if (dim != 3)
                 throw new Exception("Dimension");

@@ -27,8 +27,8 @@ namespace View3DStructures
             {
                 for (int j = 0; j < pd.BlockSize; j++)
                 {
+                    if (i++ >= CountMax) return;
                     Desc[j] = Value;
-                    if (i++ > CountMax) return;
                 }
             }
         }

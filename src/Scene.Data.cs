@@ -41,6 +41,8 @@ namespace View3DStructures
             safeDispose(vertexBuffer);
             safeDispose(indexBuffer);
             safeDispose(effect);
+            safeDispose(sampleRenderView);
+            safeDispose(sampleDepthView);
         }
     }
 

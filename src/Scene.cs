@@ -142,10 +142,12 @@ namespace View3DStructures
                     // accept the same sample description; a mismatch would make binding them
                     // together fail.
                     int minQualityLevel = qlDXGI_FORMAT_B8G8R8A8_UNORM > qlDXGI_FORMAT_D32_FLOAT_S8X24_UINT ? qlDXGI_FORMAT_D32_FLOAT_S8X24_UINT : qlDXGI_FORMAT_B8G8R8A8_UNORM;
-                    // Caps the quality at the user's RenderQualityLevel. With counts of 8 and 4
-                    // and a setting of 2, the quality used is 2 at 4 samples.
-                    minQualityLevel = Options.RenderQualityLevel > minQualityLevel ? minQualityLevel : Options.RenderQualityLevel;
-                    desc = new SampleDescription(4, minQualityLevel);
+                    // Caps the quality at the user's RenderQualityLevel; valid qualities lie below
+                    // the count. With counts of 8 and 4 and a setting of 2, the quality used is 2
+                    // at 4 samples; a count of 0 (no 4x sampling) keeps one sample.
+                    minQualityLevel = Options.RenderQualityLevel >= minQualityLevel ? minQualityLevel - 1 : Options.RenderQualityLevel;
+                    if (minQualityLevel >= 0)
+                        desc = new SampleDescription(4, minQualityLevel);
                 }
 
                 // The depth texture must match the window size and sample description of the
@@ -557,11 +559,13 @@ namespace View3DStructures
         public void RenderD3D(IntPtr pDX11TextureShared)
         {
             // The shared surface pointer is recorded for each frame, and the target view is
-            // rebuilt around it.
+            // rebuilt around it; the previous frame's views are released first.
             m_pDX11SurfacePreviousNoRef = pDX11TextureShared;
 
-            Texture2D sampleRenderTexture = Texture2D.FromPointer(pDX11TextureShared);
-            sampleRenderView = new RenderTargetView(device, sampleRenderTexture);
+            safeDispose(sampleRenderView);
+            safeDispose(sampleDepthView);
+            using (Texture2D sampleRenderTexture = Texture2D.FromPointer(pDX11TextureShared))
+                sampleRenderView = new RenderTargetView(device, sampleRenderTexture);
             sampleDepthView = new DepthStencilView(device, depthTexture);
 
             // create query to make sure all operations are finished
@@ -638,6 +642,7 @@ namespace View3DStructures
             context.End(query);
             // wait for all operations to finish
             while (!context.GetData<bool>(query)) ;
+            query.Dispose();
 
         }
 

@@ -38,6 +38,12 @@ namespace View3DStructures.Tests
             Assert.Equal(new double[] { 3, 4, -5 }, new[] { p.X, p.Y, p.Z });
             Assert.Equal(new double[] { 0.99, -2.02, -5.05 }, new[] { pd.BoundaryBox.GetMin(0), pd.BoundaryBox.GetMin(1), pd.BoundaryBox.GetMin(2) }, new Tolerance());
             Assert.Equal(new double[] { 3.03, 4.04, 3.03 }, new[] { pd.BoundaryBox.GetMax(0), pd.BoundaryBox.GetMax(1), pd.BoundaryBox.GetMax(2) }, new Tolerance());
+
+            // a largest coordinate of 0 gets no margin, so that particle lies on the box's upper faces
+            File.WriteAllText(file, "-1 -1 -1\n0 0 0\n");
+            pd = import(new ImportLabcourse(), file);
+            pd.NextNeighbors = 2;
+            Assert.Equal(new[] { 1, 0 }, pd.GetNextNeighbors(1));
             File.Delete(file);
         }
 

@@ -90,6 +90,16 @@ namespace View3DStructures.Tests
             pd.NextNeighbors = 4;
 
             Assert.Equal(new[] { 0, 3, 1, 2 }, pd.GetNextNeighbors(0));
+
+            // the block holds enough particles, but a nearer one lies two cells away
+            pd = new ParticleData(3, 8);
+            for (int d = 0; d < 3; d++)
+                pd.BoundaryBox.SetMinMax(d, 0, 8);
+            pd.AddParticle(new double[] { 1.9, 0.5, 0.5 }, 0);
+            pd.AddParticle(new double[] { 0.0, 0.5, 0.5 }, 0);
+            pd.AddParticle(new double[] { 3.1, 0.5, 0.5 }, 0);
+            pd.NextNeighbors = 2;
+            Assert.Equal(new[] { 0, 2 }, pd.GetNextNeighbors(0));
         }
     }
 }
