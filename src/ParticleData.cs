@@ -460,10 +460,11 @@ namespace View3DStructures {
             // cell, as a nearer particle may then lie outside the cube
             if(elemsMissing > 0 || neighborsDistance[neighborsDistance.Length - 1] > BoundaryBox.CellSize.Min()) {
                 // Fallback scans every cell more than one step away in Chebyshev distance, so
-                // cells already visited are not counted twice.
+                // cells already visited are not counted twice, unless the cell lies farther away
+                // than the farthest neighbour found.
                 for (int ind = 0; ind < ParticleCells.Length; ind++) {
                     int[] c_sdim = cellId(ind);
-                    if (cellDistance(c_sdim, sdim) > 1) {
+                    if (cellDistance(c_sdim, sdim) > 1 && cellGap(c_sdim, sdim) < neighborsDistance[neighborsDistance.Length - 1]) {
                         getNeighborsFromCell(position, c_sdim, neighbors, neighborsDistance, ref elemsMissing);
                     }
                 }
@@ -483,6 +484,18 @@ namespace View3DStructures {
                 if (index > d) d = index;
             }
             return d;
+        }
+
+        /// <summary>
+        /// Least distance between two cells: whole cells lying between them along each axis.
+        /// </summary>
+        double cellGap(int[] cA, int[] cB) {
+            double gap = 0;
+            for (int i = 0; i < cA.Length; i++) {
+                double between = (Math.Abs(cA[i] - cB[i]) - 1) * BoundaryBox.CellSize[i];
+                if (between > 0) gap += between * between;
+            }
+            return Math.Sqrt(gap);
         }
 
         /// <summary>
