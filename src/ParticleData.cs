@@ -460,8 +460,8 @@ namespace View3DStructures {
             // cell, as a nearer particle may then lie outside the cube
             if(elemsMissing > 0 || neighborsDistance[neighborsDistance.Length - 1] > BoundaryBox.CellSize.Min()) {
                 // Fallback scans every cell more than one step away in Chebyshev distance, so
-                // cells already visited are not counted twice, unless the cell lies farther away
-                // than the farthest neighbour found.
+                // cells already visited are not counted twice; cells lying farther away than the
+                // farthest neighbour found are skipped.
                 for (int ind = 0; ind < ParticleCells.Length; ind++) {
                     int[] c_sdim = cellId(ind);
                     if (cellDistance(c_sdim, sdim) > 1 && cellGap(c_sdim, sdim) < neighborsDistance[neighborsDistance.Length - 1]) {
