@@ -6,7 +6,6 @@ using SlimDX;
 using Buffer = SlimDX.Direct3D11.Buffer;
 using Device = SlimDX.Direct3D11.Device;
 using Resource = SlimDX.Direct3D11.Resource;
-using VideoMemory = System.Int32;
 
 
 namespace View3DStructures

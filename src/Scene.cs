@@ -8,7 +8,6 @@ using SlimDX.DXGI;
 using Buffer = SlimDX.Direct3D11.Buffer;
 using Device = SlimDX.Direct3D11.Device;
 using Resource = SlimDX.Direct3D11.Resource;
-using VideoMemory = System.Int32;
 using View3DStructures;
 using System.Collections.Generic;
 using System.Linq;
@@ -497,13 +496,12 @@ namespace View3DStructures
 
             // Each model's index range runs from the end of the previous model to the end of this
             // one.
-            int iStart = (int)modelOffsetIndices[(int)model];
+            int iStart = modelOffsetIndices[model];
             int iPrev;
             if (model > 0)
-                iPrev = (int)modelOffsetIndices[model - 1];
+                iPrev = modelOffsetIndices[model - 1];
             else
                 iPrev = 0;
-            int iIndexBufferIndex = iPrev;
             
             // Normals are transformed with the inverse transpose so that non-uniform scaling, as
             // in the thin axis bars, keeps them perpendicular to the surface.
@@ -514,7 +512,7 @@ namespace View3DStructures
             effectPass.Apply(context);
             // The index count is the length of the range. For the sphere after the cube it starts
             // at 36.
-            context.DrawIndexed(iStart - iPrev, (int)iIndexBufferIndex, 0);
+            context.DrawIndexed(iStart - iPrev, iPrev, 0);
         }
 
         #endregion
@@ -632,7 +630,7 @@ namespace View3DStructures
             {
                 SceneDataItem atom = Items[i];
                 // The species index must fall within Species, or the list access throws.
-                Species species = Species[(int)atom.species];
+                Species species = Species[atom.species];
                 smallWorld = Matrix.Scaling(species.Radius, species.Radius, species.Radius) * Matrix.Translation(atom.X, atom.Y, atom.Z);
                 Render(1, smallWorld, species.Color);
             }
