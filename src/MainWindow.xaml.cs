@@ -1637,7 +1637,7 @@ namespace View3DStructures
 
         #region Steinhardt analysis
 
-        private double calulateSteinhardtQl(int l, int[] neighborlist)
+        private double calculateSteinhardtQl(int l, int[] neighborlist)
         {
             // neighborlist[0] is taken as the centre particle itself, so it is excluded from the
             // count. The inner loops start at 1.
@@ -1729,7 +1729,7 @@ namespace View3DStructures
             // The check for values of 1 or less then rejects it.
             int.TryParse(AnalysisOptions.ProcessingParameters, out nNeighbor);
             // This is one more than the neighbour count because GetNextNeighbors returns the
-            // particle itself as the first entry. calulateSteinhardtQl relies on that.
+            // particle itself as the first entry. calculateSteinhardtQl relies on that.
             pd.NextNeighbors = nNeighbor + 1;
 
             if (pd.NextNeighbors > pd.Count)
@@ -1754,7 +1754,7 @@ namespace View3DStructures
 
                 // Q_l is stored as the description and later mapped onto colours by
                 // speciesByValue.
-                double result = calulateSteinhardtQl(order, nlist);
+                double result = calculateSteinhardtQl(order, nlist);
                 //save data
                 pd.SetParticleDescription(n, result);
             } //n
@@ -1781,13 +1781,13 @@ namespace View3DStructures
             double[] stacking = { 0.10905, 0.36012, 0};
             double[] delta = { 0.1, 0.1, 0.14 };
             
-            double[] @params;
+            double[] orderParams;
             // In simplified mode only Q4 and Q6 are compared. isAlmost loops over a.Length, so the
             // third reference value and tolerance are not used.
             if (!simplify)
-                @params = new double[3];
+                orderParams = new double[3];
             else
-                @params = new double[2];
+                orderParams = new double[2];
 
             for (int n = 0; n < pd.Count; n++)
             {
@@ -1797,27 +1797,27 @@ namespace View3DStructures
 
                 //get next neihbors list for current particle
                 int[] nlist = pd.GetNextNeighbors(n);
-                double Ql = calulateSteinhardtQl(4, nlist);
-                double Qd = calulateSteinhardtQl(6, nlist);
-                double Wl = 0;
-                if (!simplify) Wl = calculateSteinhardtWl(4, nlist).Real;
+                double q4 = calculateSteinhardtQl(4, nlist);
+                double q6 = calculateSteinhardtQl(6, nlist);
+                double w4 = 0;
+                if (!simplify) w4 = calculateSteinhardtWl(4, nlist).Real;
 
-                @params[0] = Ql;
-                @params[1] = Qd;
-                if (!simplify) @params[2] = Wl;
+                orderParams[0] = q4;
+                orderParams[1] = q6;
+                if (!simplify) orderParams[2] = w4;
 
-                double bla = 0;
+                double structure = 0;
                 //FCC
-                if (isAlmost(@params, fccParams, delta))
-                    bla = 2;//(123)
-                else if (isAlmost(@params, hcpParams, delta))
-                    bla = 3;//(1213)
-                else if (isAlmost(@params, stacking, delta))
-                    bla = 1;//(122+1212)
+                if (isAlmost(orderParams, fccParams, delta))
+                    structure = 2;//(123)
+                else if (isAlmost(orderParams, hcpParams, delta))
+                    structure = 3;//(1213)
+                else if (isAlmost(orderParams, stacking, delta))
+                    structure = 1;//(122+1212)
                 else
-                    bla = 0;
+                    structure = 0;
                 //save data
-                pd.SetParticleDescription(n, bla);
+                pd.SetParticleDescription(n, structure);
             }
         }
         public bool isAlmost(double[] a, double[] b, double[] delta)
