@@ -329,14 +329,14 @@ namespace View3DStructures {
         /// </summary>
         internal int[] cellId(int addr) {
             int index = 0;
-            int[] dim = new int[this.dim];
+            int[] coordinates = new int[dim];
             do {
                 int ci = addr % cellsPerDimension;
                 addr /= cellsPerDimension;
-                dim[index++] = ci;
+                coordinates[index++] = ci;
             } while (addr > 0);
 
-            return dim;
+            return coordinates;
         }
         /// <summary>
         /// Unlike cellId, coordinates above the last nonzero digit are left from the previous call.
@@ -476,12 +476,12 @@ namespace View3DStructures {
         /// <summary>
         /// Chebyshev distance: the largest per-axis difference between two cell coordinates.
         /// </summary>
-        int cellDistance(int[] cA, int[] cellAddress) {
+        int cellDistance(int[] cA, int[] cB) {
             int d = 0;
             for (int i = 0; i < cA.Length; i++) {
-                int index = cA[i] - cellAddress[i];
-                if (index < 0) index = -index;
-                if (index > d) d = index;
+                int difference = cA[i] - cB[i];
+                if (difference < 0) difference = -difference;
+                if (difference > d) d = difference;
             }
             return d;
         }
@@ -601,7 +601,7 @@ namespace View3DStructures {
 
             double[] pos = new double[dim];
             // Offsets are in bytes, 8 per double; particle r starts at byte r*dim*8 of its block.
-            Buffer.BlockCopy(Position[pblock], pblockOffset * dim * 8, pos, 0, dim * 8);
+            Buffer.BlockCopy(Position[pblock], pblockOffset * dim * sizeof(double), pos, 0, dim * sizeof(double));
             return pos;
         }
 
