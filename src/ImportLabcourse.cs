@@ -36,8 +36,8 @@ namespace View3DStructures
             // Each call replaces the previous particles. The box grows from the extremes of the
             // lines that are read.
             particleData = new List<double[]>();
-            double min = double.MaxValue, min1 = double.MaxValue, min2 = double.MaxValue;
-            double max = double.MinValue, max1 = double.MinValue, max2 = double.MinValue;
+            double minX = double.MaxValue, minY = double.MaxValue, minZ = double.MaxValue;
+            double maxX = double.MinValue, maxY = double.MinValue, maxZ = double.MinValue;
 
             using (StreamReader sr = new StreamReader(Filename))
             {
@@ -56,9 +56,9 @@ namespace View3DStructures
                     double.TryParse(Data[0], System.Globalization.NumberStyles.Any, n, out x);
                     double.TryParse(Data[1], System.Globalization.NumberStyles.Any, n, out y);
                     double.TryParse(Data[2], System.Globalization.NumberStyles.Any, n, out z);
-                    updateMinMax(ref max, ref min, x);
-                    updateMinMax(ref max1, ref min1, y);
-                    updateMinMax(ref max2, ref min2, z);
+                    updateMinMax(ref maxX, ref minX, x);
+                    updateMinMax(ref maxY, ref minY, y);
+                    updateMinMax(ref maxZ, ref minZ, z);
 
                     particleData.Add(new double[] { x , y , z  });
 
@@ -68,12 +68,12 @@ namespace View3DStructures
 
 
             // set box dimensions to make sure that each particle is within the bounds
-            box.Min[0] = min - 0.01 * Math.Abs(min);
-            box.Min[1] = min1 - 0.01 * Math.Abs(min1);
-            box.Min[2] = min2 - 0.01 * Math.Abs(min2);
-            box.Max[0] = max + 0.01 * Math.Abs(max);
-            box.Max[1] = max1 + 0.01 * Math.Abs(max1);
-            box.Max[2] = max2 + 0.01 * Math.Abs(max2);
+            box.Min[0] = minX - 0.01 * Math.Abs(minX);
+            box.Min[1] = minY - 0.01 * Math.Abs(minY);
+            box.Min[2] = minZ - 0.01 * Math.Abs(minZ);
+            box.Max[0] = maxX + 0.01 * Math.Abs(maxX);
+            box.Max[1] = maxY + 0.01 * Math.Abs(maxY);
+            box.Max[2] = maxZ + 0.01 * Math.Abs(maxZ);
 
             return numAtoms;
         }

@@ -38,9 +38,9 @@ namespace View3DStructures
             // file ends in EndOfStreamException.
             using (BinaryReader bin = new BinaryReader(File.OpenRead(Filename)))
             {
-                if (bin.ReadByte() != (byte)121)
+                if (bin.ReadByte() != 121)
                     throw new Exception("file mismatch");
-                if (bin.ReadByte() != (byte)2)
+                if (bin.ReadByte() != 2)
                     throw new Exception("file version mismatch");
 
                 numparticles = bin.ReadInt32();

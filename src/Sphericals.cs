@@ -26,7 +26,7 @@ namespace View3DStructures {
 
             // Trivial small value case
             if (legr == 0.0)
-                return (Complex) 0;
+                return 0;
 
             // Now compute Ylm
             double Ylm = (2 * l + 1) * factorial(l - m) / (4 * Math.PI * factorial(l + m));
