@@ -58,7 +58,7 @@ namespace View3DStructures
             };
 
         private System.Threading.CancellationToken stagesCancellationToken;
-        private Stopwatch Timer;
+        private Stopwatch stopwatch;
         private Scene scene;
 
         //used a s a lock for synchronization
@@ -89,7 +89,7 @@ namespace View3DStructures
 
         public MainWindow()
         {
-            Timer = new Stopwatch();
+            stopwatch = new Stopwatch();
             Loaded += new RoutedEventHandler(MainWindow_Loaded);
             Closing += new System.ComponentModel.CancelEventHandler(MainWindow_Closing);
             // The view is reset before the XAML loads, so camera values exist before any handler
